@@ -91,7 +91,7 @@ namespace Unzipper
                                 continue;
                             }
 
-                            e.Extract(targetDirectory, overWrite);
+                            e.Extract(targetDirectory, overWrite ? ExtractExistingFileAction.OverwriteSilently : ExtractExistingFileAction.DoNotOverwrite);
                         }
                         catch (Exception ex1)
                         {
