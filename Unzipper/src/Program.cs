@@ -7,7 +7,6 @@ namespace Unzipper
 {
     internal class Program
     {
-        // for a C# console app
         private static void Main(string[] args)
         {
             if (args.Length != 3)
